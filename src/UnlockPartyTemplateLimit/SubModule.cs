@@ -21,7 +21,7 @@ namespace UnlockPartyTemplateLimit
     {
         [HarmonyPatch(typeof(MobileParty))]
         [HarmonyPatch("FillPartyStacks")]
-        public class HomeSettlementPatch
+        public class FillPartyStacksPatch
         {
             [HarmonyPrefix]
             public static bool Prefix(PartyTemplateObject pt, MobileParty __instance, int troopNumberLimit = -1)
