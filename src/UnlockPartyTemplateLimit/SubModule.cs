@@ -67,10 +67,10 @@ namespace UnlockPartyTemplateLimit
                 {
                     if (troopNumberLimit < 0)
                     {
-                        float progress2 = Campaign.Current.PlayerProgress;
+                        float progress = Campaign.Current.PlayerProgress;
                         for (int j = 0; j < pt.Stacks.Count; j++)
                         {
-                            int elementNumber = (int)(progress2 * (pt.Stacks[j].MaxValue - pt.Stacks[j].MinValue)) + pt.Stacks[j].MinValue;
+                            int elementNumber = (int)(progress * (pt.Stacks[j].MaxValue - pt.Stacks[j].MinValue)) + pt.Stacks[j].MinValue;
                             CharacterObject character = pt.Stacks[j].Character;
                             __instance.AddElementToMemberRoster(character, elementNumber, false);
                         }
