@@ -79,16 +79,16 @@ namespace UnlockPartyTemplateLimit
                     for (int k = 0; k < troopNumberLimit; k++)
                     {
                         int num12 = -1;
-                        float num13 = 0f;
+                        float totalWeight = 0f;
                         for (int l = 0; l < pt.Stacks.Count; l++)
                         {
-                            num13 += ((__instance.IsGarrison && pt.Stacks[l].Character.IsRanged) ? 6f : ((__instance.IsGarrison && !pt.Stacks[l].Character.IsMounted) ? 2f : 1f)) * ((pt.Stacks[l].MaxValue + pt.Stacks[l].MinValue) / 2f);
+                            totalWeight += ((__instance.IsGarrison && pt.Stacks[l].Character.IsRanged) ? 6f : ((__instance.IsGarrison && !pt.Stacks[l].Character.IsMounted) ? 2f : 1f)) * ((pt.Stacks[l].MaxValue + pt.Stacks[l].MinValue) / 2f);
                         }
-                        float num14 = MBRandom.RandomFloat * num13;
+                        float randomWeight = MBRandom.RandomFloat * totalWeight;
                         for (int m = 0; m < pt.Stacks.Count; m++)
                         {
-                            num14 -= ((__instance.IsGarrison && pt.Stacks[m].Character.IsRanged) ? 6f : ((__instance.IsGarrison && !pt.Stacks[m].Character.IsMounted) ? 2f : 1f)) * ((pt.Stacks[m].MaxValue + pt.Stacks[m].MinValue) / 2f);
-                            if (num14 < 0f)
+                            randomWeight -= ((__instance.IsGarrison && pt.Stacks[m].Character.IsRanged) ? 6f : ((__instance.IsGarrison && !pt.Stacks[m].Character.IsMounted) ? 2f : 1f)) * ((pt.Stacks[m].MaxValue + pt.Stacks[m].MinValue) / 2f);
+                            if (randomWeight < 0f)
                             {
                                 num12 = m;
                                 break;
